@@ -79,6 +79,7 @@ namespace RWKD.Controllers
         }
 
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult UpdateFileCode(string fid, string fc)
         {
             if (string.IsNullOrEmpty(fid))

@@ -11,17 +11,21 @@ pass=0 fail=0
 check() { if "${@:2}"; then pass=$((pass + 1)); else fail=$((fail + 1)); echo "FAIL: $1"; fi; }
 has() { while [ $# -gt 0 ]; do curl -s "$B$1" | grep -q -- "$2" || return 1; shift 2; done; }
 lacks() { ! has "$@"; }
+token=$(curl -s -c /tmp/rwkd-jar $B/ | grep -o 'Token" type="hidden" value="[^"]*' | cut -d'"' -f5)
+post() { while [ $# -gt 0 ]; do curl -s -b /tmp/rwkd-jar -d "__RequestVerificationToken=$token&$2" "$B$1" | grep -q -- "$3" || return 1; shift 3; done; }
+forged() { for m in GET POST; do curl -s -X $m "$B/Home/UpdateFileCode?fid=4&fc=forged.docx" > /dev/null; done; has /Home/GetVideoInfo?id=4 '"FileCode":"notes.docx"'; }
 files() { [ "$(curl -s "$B$1" | grep -o '"DataCode":"[^"]*"' | uniq -c | tr -s ' ')" = " $2 \"DataCode\":\"02\"" ]; }
 word() {
     code=$(curl -s -F fid=2 -F file=@tests/survey.docx $B/Home/UploadFile | grep -o '[0-9a-f]*\.docx') &&
-    has "/Home/UpdateFileCode?fid=2&fc=$code" '"Data":true' &&
+    post /Home/UpdateFileCode "fid=2&fc=$code" '"Data":true' &&
     img=$(curl -s "$B/KnowledgeData/GetFileInfo?id=2" | grep 'p\\u003eWells were surveyed in spring' | grep -o '/Upload/[^\\]*') &&
     [ "$(curl -s -o /dev/null -w '%{http_code}' "$B$img")" = 200 ]
 }
 
 check "video info" has /Home/GetVideoInfo?id=3 '"Code":200,"Data":{"Id":3,.*"FileCode":"training.mp4"' /Home/GetVideoInfo '"Data":""'
-check "update file code" has "/Home/UpdateFileCode?fid=4&fc=notes.docx" '"Data":true' /Home/GetVideoInfo?id=4 '"FileCode":"notes.docx"'
-check "update file code without or with unknown fid" has /Home/UpdateFileCode?fc=x '"Data":""' "/Home/UpdateFileCode?fid=99&fc=x" '"Data":false'
+check "update file code" post /Home/UpdateFileCode 'fid=4&fc=notes.docx' '"Data":true'
+check "update file code refused by GET or without token" forged
+check "update file code without or with unknown fid" post /Home/UpdateFileCode fc=x '"Data":""' /Home/UpdateFileCode 'fid=99&fc=x' '"Data":false'
 check "classes" has /KnowledgeData/GetSXGFClassInfo '"Data":\[{"DataCode":"01","ClassName":"Papers"},{"DataCode":"02",.*"03"'
 check "class files, at most top" files "/KnowledgeData/GetDataCodeFileInfo?dc=02&top=1" 1
 check "class files in random order" files "/KnowledgeData/GetDataCodeFileInfo?dc=02&top=10&isRand=true" 2
