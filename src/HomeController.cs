@@ -91,7 +91,7 @@ namespace RWKD.Controllers
                 ClassAndFile classAndFile = new ClassAndFile();
                 BaseFileInfo fileInfo = classAndFile.GetFileInfo(fid);
 
-                bool result = classAndFile.UpddateFileCode(fileInfo, fc);
+                bool result = classAndFile.UpdateFileCode(fileInfo, fc);
                 return Json(new AjaxRequestResult { Code = HttpStatusCode.OK, Data = result }, JsonRequestBehavior.AllowGet);
             }
 

@@ -35,7 +35,7 @@ namespace RWKD_BLL
             return Query<BaseFileInfo>("SELECT * FROM FileInfo WHERE Id = @p0", id).FirstOrDefault();
         }
 
-        public bool UpddateFileCode(BaseFileInfo fileInfo, string fc)
+        public bool UpdateFileCode(BaseFileInfo fileInfo, string fc)
         {
             return fileInfo != null && Run("UPDATE FileInfo SET FileCode = @p0 WHERE Id = @p1", new object[] { fc, fileInfo.Id }, c => c.ExecuteNonQuery()) > 0;
         }
