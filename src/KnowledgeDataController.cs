@@ -19,7 +19,7 @@ namespace RWKD.Controllers
 
         public ActionResult GetSXGFClassInfo()
         {
-            List<KnowledgeClassInfo> list = new ClassAndFile().GetXSGFInfo();
+            List<KnowledgeClassInfo> list = new ClassAndFile().GetSXGFClassInfo();
             return Json(new AjaxRequestResult { Code = HttpStatusCode.OK, Data = list }, JsonRequestBehavior.AllowGet);
         }
 

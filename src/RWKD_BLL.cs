@@ -15,7 +15,7 @@ namespace RWKD_BLL
 {
     public class ClassAndFile
     {
-        public List<KnowledgeClassInfo> GetXSGFInfo()
+        public List<KnowledgeClassInfo> GetSXGFClassInfo()
         {
             return Query<KnowledgeClassInfo>("SELECT * FROM KnowledgeClass ORDER BY DataCode");
         }
