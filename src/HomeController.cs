@@ -13,7 +13,7 @@ namespace RWKD.Controllers
     {
         public ActionResult Index()
         {
-            ViewBag.IsAdmin = ConfigurationManager.AppSettings["IsAdmin"].ToString() == "1" ? true : false;
+            ViewBag.IsAdmin = ConfigurationManager.AppSettings["IsAdmin"] == "1";
             ViewBag.ShowAD = true;
             return View();
         }
@@ -70,7 +70,7 @@ namespace RWKD.Controllers
                 FileManageService fileManageService = new FileManageService();
                 Byte[] theDataArray = new Byte[fileStream.Length];
                 fileStream.Position = 0;
-                fileStream.Read(theDataArray, 0, Convert.ToInt32(theDataArray.Length));
+                fileStream.Read(theDataArray, 0, theDataArray.Length);
 
                 fileCode = fileManageService.Upload(theDataArray, System.IO.Path.GetFileName(file.FileName), "ZK-700").FileCode;
             }
