@@ -70,16 +70,12 @@ namespace RWKD.Controllers
 
         private string GetUploadWordHtml(string fileCode)
         {
-            FileConvert fileConvert = new FileConvert();
-            string html = fileConvert.GetHfsFragmentationFileWithCustomUrl(fileCode, ConfigurationManager.AppSettings["PictureURL"].ToString());
-            return html;
+            return new FileConvert().GetHfsFragmentationFileWithCustomUrl(fileCode, ConfigurationManager.AppSettings["PictureURL"]);
         }
 
-        private string GetCNKIHtml(string fileCode)
+        private string GetCNKIHtml(string fileName)
         {
-            FileConvert fileConvert = new FileConvert();
-            string html = fileConvert.GetCNKIPaperContent(fileCode);
-            return html;
+            return new FileConvert().GetCNKIPaperContent(fileName);
         }
 
 
