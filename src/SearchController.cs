@@ -46,19 +46,19 @@ namespace RWKD.Controllers
         /// <returns></returns>
         private bool CheckParams(params object[] args)
         {
-            //參數白名單
-            string[] WhiteList = new string[] { "=", "'" };
-            if ((WhiteList != null) && (WhiteList.Length > 0))
-            //過慮白名單
+            //參數黑名單
+            string[] BlackList = new string[] { "=", "'" };
+            if ((BlackList != null) && (BlackList.Length > 0))
+            //過慮黑名單
             {
                 // The pattern built here is ".*[%=|']", a character class, so a keyword is
                 // rejected if it contains any of %, =, | or '.
                 string strFilter = ".*[%";
-                for (int i = 0; i < WhiteList.Length - 1; i++)
+                for (int i = 0; i < BlackList.Length - 1; i++)
                 {
-                    strFilter += (WhiteList[i] + "|");
+                    strFilter += (BlackList[i] + "|");
                 }
-                strFilter += (WhiteList[WhiteList.Length - 1] + "].*");
+                strFilter += (BlackList[BlackList.Length - 1] + "].*");
                 // Only strings and the string items of collections are checked; any other argument
                 // passes, and an empty argument list returns true.
                 foreach (object o in args)
